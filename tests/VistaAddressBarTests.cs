@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using com.syvoto.items.navigationstrip;
+using Xunit;
+
+public class VistaAddressBarTests
+{
+    const string Xml =
+        "<UrlTreeNode Name=\"Home\" Url=\"\" Tag=\"home\">" +
+        "<Children Name=\"A\" Url=\"a.aspx\" Tag=\"a\">" +
+        "<Children Name=\"B\" Url=\"a/b.aspx\" Tag=\"b\" /><Children Name=\"C\" Url=\"a/c.aspx\" Tag=\"c\" />" +
+        "</Children>" +
+        "<Children Name=\"D\" Url=\"d.aspx\" Tag=\"d\" />" +
+        "</UrlTreeNode>";
+
+    static VistaAddressBar Loaded()
+    {
+        VistaAddressBar bar = new VistaAddressBar();
+        bar.CreateTreeFromXml(Xml);
+        return bar;
+    }
+
+    static string[] Names(VistaAddressBar bar)
+    {
+        return bar.Address.Select(n => n.Name).ToArray();
+    }
+
+    [Fact]
+    public void XmlGivesTheTree()
+    {
+        VistaAddressBar bar = Loaded();
+        Assert.Equal("Home", bar.Tree.Name);
+        Assert.Equal(new[] { "A", "D" }, bar.Tree.Children.Select(n => n.Name));
+        Assert.Equal(new[] { "B", "C" }, bar.Tree.Children[0].Children.Select(n => n.Name));
+    }
+
+    [Fact]
+    public void IllformedXmlIsAnApplicationException()
+    {
+        ApplicationException e = Assert.Throws<ApplicationException>(() => new VistaAddressBar().CreateTreeFromXml("<UrlTreeNode Name="));
+        Assert.StartsWith("Illformed XML : ", e.Message);
+    }
+
+    [Fact]
+    public void NamedUrlSetsTheTrailAndSkipsUnknownParts()
+    {
+        VistaAddressBar bar = Loaded();
+        bar.SetAddressByNamedUrl("/A/B");
+        Assert.Equal(new[] { "Home", "A", "B" }, Names(bar));
+        bar.SetAddressByNamedUrl("/X/A/Y/C");
+        Assert.Equal(new[] { "Home", "A", "C" }, Names(bar));
+    }
+
+    [Fact]
+    public void TagUrlSetsTheTrailAndSkipsUnknownParts()
+    {
+        VistaAddressBar bar = Loaded();
+        bar.SetAddressByTagUrl("/a/b");
+        Assert.Equal(new[] { "Home", "A", "B" }, Names(bar));
+        bar.SetAddressByTagUrl("/a/x/c");
+        Assert.Equal(new[] { "Home", "A", "C" }, Names(bar));
+    }
+}
