@@ -26,6 +26,7 @@
 <head>
     <title>Navigation strip</title>
     <style type="text/css">
+        body { padding-left: 150px; }
         .vabUrl, .vabNonClickableNode { margin: 0 4px; }
         .vabFloatingPanel { background: #fff; border: 1px solid #888; width: 100px; }
         .vabListButton, .vabListButton_over, .vabListButton_down { border: 0; background: none; text-align: left; width: 100%; }

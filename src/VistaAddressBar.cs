@@ -399,12 +399,14 @@ namespace com.syvoto.items.navigationstrip
                 // A drop arrow is added only for steps that have a Children list.
                 if (node.Children != null)
                 {
-                    //If this address item has a list we add a drop button
-                    Image btn = new Image();
-                    btn.ID = "imgVab" + actual;
+                    //If this address item has a list we add a drop button; the arrow of the open list shows OpenImageUrl
+                    ImageButton btn = new ImageButton();
+                    btn.ID = "btn" + actual;
                     btn.CssClass = "vabArrow";
                     btn.ImageAlign = ImageAlign.AbsMiddle;
-                    btn.ImageUrl = ClosedImageUrl;
+                    btn.ImageUrl = btn.ID.Equals(DropButtonClicked) ? OpenImageUrl : ClosedImageUrl;
+                    btn.CausesValidation = false;
+                    btn.Click += new ImageClickEventHandler(DropButton_Click);
                     innerPanel.Controls.Add(btn);
                 }
 

@@ -38,6 +38,75 @@ public class ExampleTests
         Assert.Equal("Home/A", page.Picked);
     }
 
+    static string[] Arrows(ExampleSite.Page page)
+    {
+        return Regex.Matches(page.Html, "id=\"bar_(btn\\d)\" class=\"vabArrow\" src=\"images/([a-z]*)\\.gif\"").Cast<Match>()
+            .Select(m => m.Groups[1].Value + ":" + m.Groups[2].Value).ToArray();
+    }
+
+    static string[] List(ExampleSite.Page page)
+    {
+        return Regex.Matches(page.Html, "name=\"bar\\$vabListBtn\\d+\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+    }
+
+    static ExampleSite.Page Arrow(ExampleSite.Page page, int step)
+    {
+        return page.Post("bar$btn" + step + ".x", "1", "bar$btn" + step + ".y", "1", "bar$hiddenCoords", "200,240,250");
+    }
+
+    [Fact]
+    public void ArrowOpensTheListOfThatStepWhereTheCoordinatesPlaceIt()
+    {
+        ExampleSite.Page open = Arrow(site.Get("?path=/A/B"), 1);
+        Assert.Equal(new[] { "B", "C" }, List(open));
+        Assert.Contains("style=\"position:absolute;z-index:32767;left:125px;\"", open.Html);
+        Assert.Equal(new[] { "btn0:closed", "btn1:open", "btn2:closed" }, Arrows(open));
+
+        ExampleSite.Page longList = Arrow(site.Get("?path=/D"), 1);
+        Assert.Equal(new[] { "D1", "D2", "D3", "D4", "D5" }, List(longList));
+        Assert.Contains("overflow:auto;", longList.Html);
+    }
+
+    [Fact]
+    public void ArrowClosesItsOpenListAndAnotherArrowOpensItsOwn()
+    {
+        ExampleSite.Page open = Arrow(site.Get("?path=/A/B"), 1);
+        ExampleSite.Page closed = Arrow(open, 1);
+        Assert.Empty(List(closed));
+        Assert.DoesNotContain("id=\"bar_vabFloatingPanel\"", closed.Html);
+        Assert.Equal(new[] { "btn0:closed", "btn1:closed", "btn2:closed" }, Arrows(closed));
+
+        ExampleSite.Page other = Arrow(open, 0);
+        Assert.Equal(new[] { "A", "D" }, List(other));
+        Assert.Equal(new[] { "btn0:open", "btn1:closed", "btn2:closed" }, Arrows(other));
+    }
+
+    [Fact]
+    public void ListEntryTrimsTheTrailAddsTheChildAndRaisesNewLinkEvent()
+    {
+        ExampleSite.Page picked = Arrow(site.Get("?path=/A/B"), 0).Post("bar$vabListBtn1", "D");
+        Assert.Equal(new[] { "Home", "D" }, picked.Trail);
+        Assert.DoesNotContain("id=\"bar_vabFloatingPanel\"", picked.Html);
+        Assert.Equal("Home/D", picked.Picked);
+    }
+
+    [Fact]
+    public void PressedArrowRecordsItsPlaceAndTheListOpensUnderIt()
+    {
+        site.Browser.Navigate().GoToUrl(site.BaseUrl + "Default.aspx?path=/A/B");
+        IWebElement arrow = site.Browser.FindElement(By.Id("bar_btn1"));
+        string place = (string)site.Browser.ExecuteScript(
+            "var r = arguments[0].getBoundingClientRect(), x = Math.round(r.left + window.pageXOffset);" +
+            "return x + ',' + x + ',' + (x + Math.round(r.width));", arrow);
+        new Actions(site.Browser).ClickAndHold(arrow).Perform();
+        Assert.Equal(place, site.Browser.FindElement(By.Id("bar_hiddenCoords")).GetAttribute("value"));
+
+        new Actions(site.Browser).Release().Perform();
+        IWebElement list = site.Browser.FindElement(By.Id("bar_vabFloatingPanel"));
+        Assert.Equal(new[] { "B", "C" }, list.FindElements(By.ClassName("vabListButton")).Select(b => b.GetAttribute("value")));
+        Assert.Equal(int.Parse(place.Split(',')[2]) - 100 - 25 + "px", list.GetCssValue("left"));
+    }
+
     [Fact]
     public void StepThatIsNotClickableIsPlainText()
     {
