@@ -639,13 +639,33 @@ namespace com.syvoto.items.navigationstrip
                 Byte[] byteArray = encoder.GetBytes(xml);
                 MemoryStream ms = new MemoryStream(byteArray);
                 XmlTextWriter writer = new XmlTextWriter(ms, System.Text.Encoding.ASCII);
-                Tree = (UrlTreeNode)xs.Deserialize(ms);
+                UrlTreeNode root = (UrlTreeNode)xs.Deserialize(ms);
+                LinkChildNodes(root);
+                Tree = root;
             }
             catch(Exception e)
             {
                 // Any failure, including a wrong root element, is reported as an
                 // ApplicationException that carries the inner message.
                 throw new ApplicationException("Illformed XML : " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Makes a deserialized tree match one built by AddChildNode: XmlSerializer leaves every Parent
+        /// null and gives a leaf an empty Children list, so each child is linked to its parent and a
+        /// leaf's Children is set to null.
+        /// </summary>
+        private static void LinkChildNodes(UrlTreeNode node)
+        {
+            if (node.Children != null && node.Children.Count == 0)
+                node.Children = null;
+            if (node.Children == null)
+                return;
+            foreach (UrlTreeNode child in node.Children)
+            {
+                child.Parent = node;
+                LinkChildNodes(child);
             }
         }
 

@@ -108,6 +108,15 @@ public class ExampleTests
     }
 
     [Fact]
+    public void XmlTreeListOpensAndAPickGivesTheFullPathAndALeafHasNoArrow()
+    {
+        ExampleSite.Page picked = Arrow(site.Get("?tree=xml&path=/products/tools"), 2).Post("bar$vabListBtn1", "Drills");
+        Assert.Equal(new[] { "Home", "Products", "Tools", "Drills" }, picked.Trail);
+        Assert.Equal("Home/Products/Tools/Drills", picked.Picked);
+        Assert.Equal(new[] { "btn0:closed", "btn1:closed", "btn2:closed" }, Arrows(picked));
+    }
+
+    [Fact]
     public void StepThatIsNotClickableIsPlainText()
     {
         ExampleSite.Page page = site.Get("?tree=xml&path=/products/archive");

@@ -32,6 +32,9 @@ public class VistaAddressBarTests
         Assert.Equal("Home", bar.Tree.Name);
         Assert.Equal(new[] { "A", "D" }, bar.Tree.Children.Select(n => n.Name));
         Assert.Equal(new[] { "B", "C" }, bar.Tree.Children[0].Children.Select(n => n.Name));
+        Assert.Equal("Home/a/c", bar.Tree.Children[0].Children[1].GetTagUrl());
+        Assert.Null(bar.Tree.Children[0].Children[1].Children);
+        Assert.Null(bar.Tree.Children[1].Children);
     }
 
     [Fact]
