@@ -33,8 +33,9 @@ public class ExampleTests
     [Fact]
     public void StepLinkDropsTheLaterStepsAndRaisesLinkButtonEvent()
     {
-        ExampleSite.Page page = site.Get("?path=/A/B").Post("__EVENTTARGET", "bar$btnText1");
+        ExampleSite.Page page = Arrow(site.Get("?path=/A/B"), 2).Post("__EVENTTARGET", "bar$btnText1");
         Assert.Equal(new[] { "Home", "A" }, page.Trail);
+        Assert.DoesNotContain("id=\"bar_vabFloatingPanel\"", page.Html);
         Assert.Equal("Home/A", page.Picked);
     }
 
