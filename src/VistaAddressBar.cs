@@ -658,10 +658,11 @@ namespace com.syvoto.items.navigationstrip
         /// </summary>
         private static void LinkChildNodes(UrlTreeNode node)
         {
-            if (node.Children != null && node.Children.Count == 0)
+            if (node.Children == null || node.Children.Count == 0)
+            {
                 node.Children = null;
-            if (node.Children == null)
                 return;
+            }
             foreach (UrlTreeNode child in node.Children)
             {
                 child.Parent = node;

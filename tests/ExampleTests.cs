@@ -21,6 +21,22 @@ public class ExampleTests
         return string.Join(" ", Regex.Matches(page.Html, "class=\"(vabUrl|vabNonClickableNode|vabArrow)\"").Cast<Match>().Select(m => m.Groups[1].Value));
     }
 
+    static string[] Arrows(ExampleSite.Page page)
+    {
+        return Regex.Matches(page.Html, "id=\"bar_(btn\\d)\" class=\"vabArrow\" src=\"images/([a-z]*)\\.gif\"").Cast<Match>()
+            .Select(m => m.Groups[1].Value + ":" + m.Groups[2].Value).ToArray();
+    }
+
+    static string[] List(ExampleSite.Page page)
+    {
+        return Regex.Matches(page.Html, "name=\"bar\\$vabListBtn\\d+\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+    }
+
+    static ExampleSite.Page Arrow(ExampleSite.Page page, int step)
+    {
+        return page.Post("bar$btn" + step + ".x", "1", "bar$btn" + step + ".y", "1", "bar$hiddenCoords", "200,240,250");
+    }
+
     [Fact]
     public void SiteMapTrailHasALinkAStepAndAnArrowAfterEachStepWithChildren()
     {
@@ -37,22 +53,6 @@ public class ExampleTests
         Assert.Equal(new[] { "Home", "A" }, page.Trail);
         Assert.DoesNotContain("id=\"bar_vabFloatingPanel\"", page.Html);
         Assert.Equal("Home/A", page.Picked);
-    }
-
-    static string[] Arrows(ExampleSite.Page page)
-    {
-        return Regex.Matches(page.Html, "id=\"bar_(btn\\d)\" class=\"vabArrow\" src=\"images/([a-z]*)\\.gif\"").Cast<Match>()
-            .Select(m => m.Groups[1].Value + ":" + m.Groups[2].Value).ToArray();
-    }
-
-    static string[] List(ExampleSite.Page page)
-    {
-        return Regex.Matches(page.Html, "name=\"bar\\$vabListBtn\\d+\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-    }
-
-    static ExampleSite.Page Arrow(ExampleSite.Page page, int step)
-    {
-        return page.Post("bar$btn" + step + ".x", "1", "bar$btn" + step + ".y", "1", "bar$hiddenCoords", "200,240,250");
     }
 
     [Fact]
