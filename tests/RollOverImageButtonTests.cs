@@ -8,7 +8,7 @@ public class RollOverImageButtonTests
 {
     class PreRenderedButton : RollOverImageButton
     {
-        public void PreRender() { OnPreRender(EventArgs.Empty); }
+        public void RunPreRender() { OnPreRender(EventArgs.Empty); }
     }
 
     [Fact]
@@ -16,7 +16,7 @@ public class RollOverImageButtonTests
     {
         PreRenderedButton button = new PreRenderedButton();
         new Page().Controls.Add(button);
-        HttpException e = Assert.Throws<HttpException>(() => button.PreRender());
+        HttpException e = Assert.Throws<HttpException>(() => button.RunPreRender());
         Assert.Equal("A script manager control must exist in the page", e.Message);
     }
 }
