@@ -40,7 +40,7 @@
             ListImageUrl="images/item.gif" ListWidth="100" ListSize="3"
             OnLinkButtonEvent="ShowPath" OnNewLinkEvent="ShowPath" />
         <p>Picked: <asp:Label ID="picked" runat="server" /></p>
-        <nav:RollOverImageButton ID="rollover" runat="server" ImageUrl="images/button.gif" OverImageUrl="images/button_over.gif" />
+        <nav:RollOverImageButton ID="rollover" runat="server" ImageUrl="~/images/button.gif" OverImageUrl="~/images/button_over.gif" />
     </form>
 </body>
 </html>

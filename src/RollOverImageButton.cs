@@ -68,9 +68,10 @@ namespace com.syvoto.items.navigationstrip
                 new ScriptControlDescriptor(
                     "com.syvoto.items.navigationstrip.RollOverImageButton", this.ClientID);
 
-            // The property names must match the client-side property names exactly.
-            descriptor.AddProperty("overImageUrl", this.OverImageUrl);
-            descriptor.AddProperty("imageUrl", this.ImageUrl);
+            // The property names must match the client-side property names exactly. The URLs are
+            // resolved as the button's own src is, so "~/..." paths load in the browser.
+            descriptor.AddProperty("overImageUrl", ResolveClientUrl(this.OverImageUrl ?? ""));
+            descriptor.AddProperty("imageUrl", ResolveClientUrl(this.ImageUrl));
 
             yield return descriptor;
         }

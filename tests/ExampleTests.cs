@@ -152,8 +152,8 @@ public class ExampleTests
         site.Browser.Navigate().GoToUrl(site.BaseUrl + "Default.aspx");
         IWebElement button = site.Browser.FindElement(By.Id("rollover"));
         new Actions(site.Browser).MoveToElement(button).Perform();
-        Assert.EndsWith("/images/button_over.gif", button.GetAttribute("src"));
+        Assert.Equal(site.BaseUrl + "images/button_over.gif", button.GetAttribute("src"));
         new Actions(site.Browser).MoveToElement(site.Browser.FindElement(By.Id("picked"))).Perform();
-        Assert.EndsWith("/images/button.gif", button.GetAttribute("src"));
+        Assert.Equal(site.BaseUrl + "images/button.gif", button.GetAttribute("src"));
     }
 }
