@@ -633,9 +633,7 @@ namespace com.syvoto.items.navigationstrip
             try
             {
                 XmlSerializer xs = new XmlSerializer(typeof(UrlTreeNode));
-                ASCIIEncoding encoder = new ASCIIEncoding();
-                // ASCII encoding turns characters outside ASCII into '?', so names and URLs with
-                // such characters do not round-trip.
+                UTF8Encoding encoder = new UTF8Encoding();
                 Byte[] byteArray = encoder.GetBytes(xml);
                 MemoryStream ms = new MemoryStream(byteArray);
                 XmlTextWriter writer = new XmlTextWriter(ms, System.Text.Encoding.ASCII);
@@ -730,6 +728,8 @@ namespace com.syvoto.items.navigationstrip
                 //Skip first element since it will always be "Home"
                 for (int i = 1; i < urlValues.Length; i++)
                 {
+                    // A leaf has no Children, so parts past it match nothing.
+                    if (parent.Children == null) break;
                     foreach (UrlTreeNode node in parent.Children.ToList<UrlTreeNode>())
                     {
                         // The first child with a matching name wins. A part that matches no child
@@ -764,11 +764,12 @@ namespace com.syvoto.items.navigationstrip
                 //Skip first element since it will always be "Home"
                 for (int i = 1; i < urlValues.Length; i++)
                 {
+                    // A leaf has no Children, so parts past it match nothing.
+                    if (parent.Children == null) break;
                     foreach (UrlTreeNode node in parent.Children.ToList<UrlTreeNode>())
                     {
                         // This matches on Tag instead of Name but works the same way: the first
-                        // match wins and parts that do not match are skipped. Every parent that is
-                        // reached must have a non-null Children list.
+                        // match wins and parts that do not match are skipped.
                         if (node.Tag.Equals(urlValues[i]))
                         {
                             parent = node;

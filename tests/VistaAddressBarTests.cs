@@ -10,7 +10,7 @@ public class VistaAddressBarTests
         "<Children Name=\"A\" Url=\"a.aspx\" Tag=\"a\">" +
         "<Children Name=\"B\" Url=\"a/b.aspx\" Tag=\"b\" /><Children Name=\"C\" Url=\"a/c.aspx\" Tag=\"c\" />" +
         "</Children>" +
-        "<Children Name=\"D\" Url=\"d.aspx\" Tag=\"d\" />" +
+        "<Children Name=\"Dé\" Url=\"d.aspx\" Tag=\"d\" />" +
         "</UrlTreeNode>";
 
     static VistaAddressBar Loaded()
@@ -30,7 +30,7 @@ public class VistaAddressBarTests
     {
         VistaAddressBar bar = Loaded();
         Assert.Equal("Home", bar.Tree.Name);
-        Assert.Equal(new[] { "A", "D" }, bar.Tree.Children.Select(n => n.Name));
+        Assert.Equal(new[] { "A", "Dé" }, bar.Tree.Children.Select(n => n.Name));
         Assert.Equal(new[] { "B", "C" }, bar.Tree.Children[0].Children.Select(n => n.Name));
         Assert.Equal("Home/a/c", bar.Tree.Children[0].Children[1].GetTagUrl());
         Assert.Null(bar.Tree.Children[0].Children[1].Children);
@@ -52,6 +52,8 @@ public class VistaAddressBarTests
         Assert.Equal(new[] { "Home", "A", "B" }, Names(bar));
         bar.SetAddressByNamedUrl("/X/A/Y/C");
         Assert.Equal(new[] { "Home", "A", "C" }, Names(bar));
+        bar.SetAddressByNamedUrl("/A/B/");
+        Assert.Equal(new[] { "Home", "A", "B" }, Names(bar));
     }
 
     [Fact]
@@ -61,6 +63,8 @@ public class VistaAddressBarTests
         bar.SetAddressByTagUrl("/a/b");
         Assert.Equal(new[] { "Home", "A", "B" }, Names(bar));
         bar.SetAddressByTagUrl("/a/x/c");
+        Assert.Equal(new[] { "Home", "A", "C" }, Names(bar));
+        bar.SetAddressByTagUrl("/a/c/x");
         Assert.Equal(new[] { "Home", "A", "C" }, Names(bar));
     }
 }
