@@ -284,7 +284,7 @@ namespace com.syvoto.items.navigationstrip
             tbl.CellPadding = 0;
             tbl.CellSpacing = 0;
             tbl.CssClass = "vabFloatingList";
-            int actual = 0;
+            int index = 0;
             foreach (UrlTreeNode n in node.Children)
             {
                 TableRow row = new TableRow();
@@ -304,7 +304,7 @@ namespace com.syvoto.items.navigationstrip
                 Button btn = new Button();
                 // The row number in this ID is what ListButton_Click parses to find the chosen
                 // child. Rows must stay in the same order as node.Children.
-                btn.ID = "vabListBtn" + actual;
+                btn.ID = "vabListBtn" + index;
                 btn.CssClass = "vabListButton";
                 btn.Attributes.Add("onmouseover", "this.className = 'vabListButton_over';");
                 btn.Attributes.Add("onmouseout", "this.className = 'vabListButton';");
@@ -320,11 +320,11 @@ namespace com.syvoto.items.navigationstrip
                 row.Cells.Add(textCell);
                 tbl.Rows.Add(row);
 
-                actual++;
+                index++;
             }
 
             //For lists larger than ListSize (if it's not 0) create a scrollable list
-            if (ListSize > 0 && actual > ListSize)
+            if (ListSize > 0 && index > ListSize)
             {
                 // Each visible row is counted as 20 pixels, so a ListSize of 5 gives a 100 pixel
                 // tall list that scrolls. When ListSize is 0, the list is never limited.
@@ -350,18 +350,18 @@ namespace com.syvoto.items.navigationstrip
             outerPanel.Style.Add(HtmlTextWriterStyle.Left, "0px");
             outerPanel.CssClass = "vab";
 
-            HiddenField _hiddenCoords = new HiddenField();
-            _hiddenCoords.ID = "hiddenCoords";
-            outerPanel.Controls.Add(_hiddenCoords);
+            HiddenField hiddenCoords = new HiddenField();
+            hiddenCoords.ID = "hiddenCoords";
+            outerPanel.Controls.Add(hiddenCoords);
 
             Panel innerPanel = new Panel(); //The panel that lays out all images and links
             innerPanel.CssClass = "vabTable";
             innerPanel.Style.Add(HtmlTextWriterStyle.ZIndex, short.MaxValue.ToString());
-            int actual = 0;
+            int index = 0;
             foreach (UrlTreeNode node in Address)
             {
                 LinkButton lb = new LinkButton();
-                lb.ID = "btnText" + actual;                
+                lb.ID = "btnText" + index;                
                 lb.Attributes.Add("Url", node.Url);
                 lb.Text = node.Name;
                 lb.CssClass = "vabUrl";
@@ -401,7 +401,7 @@ namespace com.syvoto.items.navigationstrip
                 {
                     //If this address item has a list we add a drop button; the arrow of the open list shows OpenImageUrl
                     ImageButton btn = new ImageButton();
-                    btn.ID = "btn" + actual;
+                    btn.ID = "btn" + index;
                     btn.CssClass = "vabArrow";
                     btn.ImageAlign = ImageAlign.AbsMiddle;
                     btn.ImageUrl = btn.ID.Equals(DropButtonClicked) ? OpenImageUrl : ClosedImageUrl;
@@ -410,7 +410,7 @@ namespace com.syvoto.items.navigationstrip
                     innerPanel.Controls.Add(btn);
                 }
 
-                actual++;
+                index++;
             }
             outerPanel.Controls.Add(innerPanel);
             
@@ -568,7 +568,7 @@ namespace com.syvoto.items.navigationstrip
         {
             //Determine which button was clicked and redirect accordingly
             LinkButton btn = (LinkButton)sender;
-            // The suffix is the position set as "btnText" + actual in CreateAddressBar. Every step
+            // The suffix is the position set as "btnText" + index in CreateAddressBar. Every step
             // after the clicked one is dropped, so the clicked step becomes the last.
             int index = int.Parse(btn.ID.Substring("btnText".Length));
             for (int i = Address.Count - 1; i > index; i--)
