@@ -636,7 +636,6 @@ namespace com.syvoto.items.navigationstrip
                 UTF8Encoding encoder = new UTF8Encoding();
                 Byte[] byteArray = encoder.GetBytes(xml);
                 MemoryStream ms = new MemoryStream(byteArray);
-                XmlTextWriter writer = new XmlTextWriter(ms, System.Text.Encoding.ASCII);
                 UrlTreeNode root = (UrlTreeNode)xs.Deserialize(ms);
                 LinkChildNodes(root);
                 Tree = root;
